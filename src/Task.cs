@@ -194,9 +194,8 @@ namespace F_Sync
 				System.IO.FileInfo f = new System.IO.FileInfo(file);
 				this.filename = f.Name;
 				// Path becomes the folder relative to the root passed in, e.g. root C:\A and file
-				// C:\A\sub\x.txt give "\sub". Files directly in the root give "". Replace removes
-				// every match, so a folder named like the file is stripped too.
-				this.path = f.FullName.Replace(path, "").Replace("\\" + this.filename, "");
+				// C:\A\sub\x.txt give "\sub". Files directly in the root give "".
+				this.path = f.DirectoryName.Replace(path, "");
 				this.lastWriteTime = f.LastWriteTime;
 			}
 		}
@@ -348,7 +347,7 @@ namespace F_Sync
 			{
 				fileinfo_A[i] = new FileInfo(files[i], source);
 				// Target path in destination, built from the file's relative folder plus its name.
-				string fileA = destination + fileinfo_A[i].Path + "\\" + fileinfo_A[i].Filename;
+				string fileA = destination + fileinfo_A[i].Path + Path.DirectorySeparatorChar + fileinfo_A[i].Filename;
 				if (!File.Exists(fileA))
 				{
 					if (!Directory.Exists(destination + fileinfo_A[i].Path))
@@ -404,21 +403,20 @@ namespace F_Sync
 					}
 					if (!exists)
 					{
-						String fileB = destination + fileinfo_B[i].Path + "\\" + fileinfo_B[i].Filename;
+						String fileB = destination + fileinfo_B[i].Path + Path.DirectorySeparatorChar + fileinfo_B[i].Filename;
 						if (File.Exists(fileB))
 						{
 							File.Delete(fileB);
 							this.AddAction("File Removed : " + fileB);
 							change_count += 1;
 						}
-						// Files in the root have an empty Path. Only subfolders left with no
-						// direct files are removed, and Delete with true also drops anything still
-						// under them.
+						// Files in the root have an empty Path. Only subfolders left with no file
+						// at any depth are removed, with any empty folders under them.
 						if (fileinfo_B[i].Path.Trim() != "")
 						{
 							if (Directory.Exists(destination + fileinfo_B[i].Path))
 							{
-								if (Directory.GetFiles(destination + fileinfo_B[i].Path).Length == 0)
+								if (Directory.GetFiles(destination + fileinfo_B[i].Path, "*.*", SearchOption.AllDirectories).Length == 0)
 								{
 									Directory.Delete(destination + fileinfo_B[i].Path, true);
 									this.AddAction("Folder Removed : " + destination + fileinfo_B[i].Path);
