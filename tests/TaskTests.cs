@@ -143,7 +143,7 @@ namespace F_Sync.Tests
 			task.Start();
 			WaitFor(task, "Sync Completed! 1 action(s) performed.");
 			Assert.True(task.Started);
-			string late = Write(this.a, "late.txt", "late");
+			Write(this.a, "late.txt", "late");
 			WaitFor(task, "File Copied : " + Path.Combine(this.b, "late.txt"));
 			task.Stop();
 			Assert.False(task.Started);
