@@ -22,9 +22,12 @@ namespace F_Sync.Example
 			Console.WriteLine("Syncing every " + task.Interval + " ms until Enter is pressed.");
 			Console.ReadLine();
 			task.Stop();
-			foreach (string action in task.Actions.ToArray())
+			lock (task.Actions)
 			{
-				Console.WriteLine(action);
+				foreach (string action in task.Actions)
+				{
+					Console.WriteLine(action);
+				}
 			}
 			list.Clear();
 		}

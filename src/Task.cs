@@ -201,6 +201,7 @@ namespace F_Sync
 		}
 		private List<FileInfo> fileinfo = new List<FileInfo>();
 		private bool isSyncing;
+		private object syncLock = new object();
 
 
 		private System.Timers.Timer timer = new System.Timers.Timer();
@@ -275,7 +276,11 @@ namespace F_Sync
 		/// <param name="action">Action to add.</param>
 		public void AddAction(string action)
 		{
-			this.Actions.Add(DateTime.Now.ToString() + " - " + action);
+			// The sync thread and the caller's thread both log here; readers lock Actions as well.
+			lock (this.Actions)
+			{
+				this.Actions.Add(DateTime.Now.ToString() + " - " + action);
+			}
 		}
 
 
@@ -286,10 +291,14 @@ namespace F_Sync
 		{
 			this.timer.Stop();
 			this.timer.Dispose();
-			this.fileinfo_A = null;
-			this.fileinfo_B = null;
-			this.fileinfo.Clear();
-			this.fileinfo = null;
+			// Waits for a running sync to end before the file lists it uses are freed.
+			lock (this.syncLock)
+			{
+				this.fileinfo_A = null;
+				this.fileinfo_B = null;
+				this.fileinfo.Clear();
+				this.fileinfo = null;
+			}
 		}
 
 		private void Timer_Elapsed(object obj, ElapsedEventArgs e)
@@ -306,22 +315,36 @@ namespace F_Sync
 		private void StartSyncing(object obj)
 		{
 			// Runs that arrive while one is still syncing are dropped, not queued.
-			if (this.isSyncing) { return; }
-			this.isSyncing = true;
-			// Type 0 copies from Folder_A to Folder_B and mirrors deletions. Type 1 copies both
-			// ways with no deletions. Type 2 mirrors from Folder_B to Folder_A. Any other value
-			// does nothing and leaves isSyncing set.
-			if (this.type == 0)
+			if (Interlocked.Exchange(ref this.isSyncing, true)) { return; }
+			lock (this.syncLock)
 			{
-				this.Sync(this.source, this.destination, false);
-			}
-			else if (this.type == 1)
-			{
-				this.Sync(this.source, this.destination, true);
-			}
-			else if (this.type == 2)
-			{
-				this.Sync(this.destination, this.source, false);
+				try
+				{
+					// Type 0 copies from Folder_A to Folder_B and mirrors deletions. Type 1 copies both
+					// ways with no deletions. Type 2 mirrors from Folder_B to Folder_A. Any other value
+					// does nothing.
+					if (this.type == 0)
+					{
+						this.Sync(this.source, this.destination, false);
+					}
+					else if (this.type == 1)
+					{
+						this.Sync(this.source, this.destination, true);
+					}
+					else if (this.type == 2)
+					{
+						this.Sync(this.destination, this.source, false);
+					}
+				}
+				catch (Exception e)
+				{
+					// A file that can't be read or written ends this run only; the next run tries again.
+					this.AddAction("Sync Failed : " + e.Message);
+				}
+				finally
+				{
+					this.isSyncing = false;
+				}
 			}
 		}
 
@@ -384,8 +407,8 @@ namespace F_Sync
 			if (twoWaySync)
 			{
 				// The reverse pass runs with twoWaySync false, so it deletes files in source that
-				// are absent from destination. This nested call also clears isSyncing and
-				// overwrites fileinfo_A and fileinfo_B.
+				// are absent from destination. This nested call overwrites fileinfo_A and
+				// fileinfo_B.
 				Sync(destination, source, false);
 			}
 			else
@@ -447,9 +470,6 @@ namespace F_Sync
 			{
 				this.AddAction("Sync Completed! " + change_count + " action(s) performed.");
 			}
-			// If any file call above throws, this line is never reached and the task stops
-			// syncing.
-			this.isSyncing = false;
 		}
 	}
 }

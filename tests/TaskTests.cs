@@ -48,10 +48,21 @@ namespace F_Sync.Tests
 		/// </summary>
 		private static void WaitFor(Task task, string text)
 		{
-			for (int i = 0; !Array.Exists(task.Actions.ToArray(), action => action.Contains(text)); i++)
+			for (int i = 0; !Logged(task, text); i++)
 			{
-				Assert.True(i < 100, "Not logged: " + text);
-				Thread.Sleep(50);
+				Assert.True(i < 5000, "Not logged: " + text);
+				Thread.Sleep(1);
+			}
+		}
+
+		/// <summary>
+		/// Tells whether an action holding text is logged, reading Actions under its lock.
+		/// </summary>
+		private static bool Logged(Task task, string text)
+		{
+			lock (task.Actions)
+			{
+				return task.Actions.Exists(action => action.Contains(text));
 			}
 		}
 
@@ -133,7 +144,8 @@ namespace F_Sync.Tests
 		}
 
 		/// <summary>
-		/// Start syncs at once and on each tick, until Stop.
+		/// Start syncs at once and on each tick, until Stop; a tick that meets a locked file fails
+		/// alone, and later ticks sync again.
 		/// </summary>
 		[Fact]
 		public void StartSyncsAtOnceAndOnEachIntervalUntilStop()
@@ -143,7 +155,12 @@ namespace F_Sync.Tests
 			task.Start();
 			WaitFor(task, "Sync Completed! 1 action(s) performed.");
 			Assert.True(task.Started);
-			Write(this.a, "late.txt", "late");
+			string late = Path.Combine(this.a, "late.txt");
+			using (StreamWriter writer = new StreamWriter(new FileStream(late, FileMode.CreateNew, FileAccess.Write, FileShare.None)))
+			{
+				writer.Write("late");
+				WaitFor(task, "Sync Failed : ");
+			}
 			WaitFor(task, "File Copied : " + Path.Combine(this.b, "late.txt"));
 			task.Stop();
 			Assert.False(task.Started);
@@ -155,7 +172,8 @@ namespace F_Sync.Tests
 		}
 
 		/// <summary>
-		/// TaskList adds, finds, removes and counts tasks; Clear stops a started task.
+		/// TaskList adds, finds, removes and counts tasks; Clear stops a started task and lets its
+		/// running sync end.
 		/// </summary>
 		[Fact]
 		public void TaskListHoldsAndClearsTasks()
@@ -178,11 +196,15 @@ namespace F_Sync.Tests
 			list.Remove(0);
 			Assert.Equal(0, list.Count);
 
-			Write(this.a, "x.txt", "x");
+			for (int i = 0; i < 300; i++)
+			{
+				Write(this.a, i + ".txt", "x");
+			}
 			list.Add(first);
 			first.Start();
-			WaitFor(first, "Sync Completed!");
+			WaitFor(first, "File Copied : ");
 			list.Clear();
+			Assert.True(Logged(first, "Sync Completed! 300 action(s) performed."));
 			Assert.False(first.Started);
 			WaitFor(first, "Task Stopped!");
 			Assert.Equal(0, list.Count);
