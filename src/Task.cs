@@ -355,20 +355,20 @@ namespace F_Sync
 		private void Sync(string source, string destination, bool twoWaySync)
 		{
 			// Start sync process
-			string[] files = Directory.GetFiles(source, "*.*", SearchOption.AllDirectories);
-			fileinfo_A = new FileInfo[files.Length];
+			string[] sourceFiles = Directory.GetFiles(source, "*.*", SearchOption.AllDirectories);
+			fileinfo_A = new FileInfo[sourceFiles.Length];
 			if (!Directory.Exists(destination))
 			{
 				Directory.CreateDirectory(destination);
 			}
-			string[] files2 = Directory.GetFiles(destination, "*.*", SearchOption.AllDirectories);
-			fileinfo_B = new FileInfo[files2.Length];
+			string[] destinationFiles = Directory.GetFiles(destination, "*.*", SearchOption.AllDirectories);
+			fileinfo_B = new FileInfo[destinationFiles.Length];
 
 			int change_count = 0;
 
-			for (int i = 0; i < files.Length; i++)
+			for (int i = 0; i < sourceFiles.Length; i++)
 			{
-				fileinfo_A[i] = new FileInfo(files[i], source);
+				fileinfo_A[i] = new FileInfo(sourceFiles[i], source);
 				// Target path in destination, built from the file's relative folder plus its name.
 				string fileA = destination + fileinfo_A[i].Path + Path.DirectorySeparatorChar + fileinfo_A[i].Filename;
 				if (!File.Exists(fileA))
@@ -377,7 +377,7 @@ namespace F_Sync
 					{
 						Directory.CreateDirectory(destination + fileinfo_A[i].Path);
 					}
-					File.Copy(files[i], fileA);
+					File.Copy(sourceFiles[i], fileA);
 					this.AddAction("File Copied : " + fileA);
 					change_count += 1;
 				}
@@ -388,7 +388,7 @@ namespace F_Sync
 					// alone.
 					if (fileinfo_A[i].LastWriteTime.CompareTo(f.LastWriteTime) > 0)
 					{
-						File.Copy(files[i], fileA, true);
+						File.Copy(sourceFiles[i], fileA, true);
 						this.AddAction("File Updated : " + fileA);
 						change_count += 1;
 					}
@@ -396,12 +396,12 @@ namespace F_Sync
 			}
 
 			// Get updated Destination folder files and info
-			files2 = Directory.GetFiles(destination, "*.*", SearchOption.AllDirectories);
-			fileinfo_B = new FileInfo[files2.Length];
+			destinationFiles = Directory.GetFiles(destination, "*.*", SearchOption.AllDirectories);
+			fileinfo_B = new FileInfo[destinationFiles.Length];
 
-			for (int i = 0; i < files2.Length; i++)
+			for (int i = 0; i < destinationFiles.Length; i++)
 			{
-				fileinfo_B[i] = new FileInfo(files2[i], destination);
+				fileinfo_B[i] = new FileInfo(destinationFiles[i], destination);
 			}
 
 			if (twoWaySync)
@@ -452,21 +452,21 @@ namespace F_Sync
 			}
 
 			// Validate if sync was completed correctly.
-			int v = 0;
-			for (int i = 0; i < files2.Length; i++)
+			int matched = 0;
+			for (int i = 0; i < destinationFiles.Length; i++)
 			{
-				for (int j = 0; j < files.Length; j++)
+				for (int j = 0; j < sourceFiles.Length; j++)
 				{
 					if (fileinfo_B[i].Filename == fileinfo_A[j].Filename && fileinfo_B[i].Path == fileinfo_A[j].Path
 						&& fileinfo_B[i].LastWriteTime == fileinfo_A[j].LastWriteTime)
 					{
-						v++;
+						matched++;
 					}
 				}
 			}
 			// The completion line is only logged when every pair matches on name, folder and write
 			// time and the counts are equal. An empty source never logs it.
-			if (v > 0 && v == files2.Length && v == files.Length)
+			if (matched > 0 && matched == destinationFiles.Length && matched == sourceFiles.Length)
 			{
 				this.AddAction("Sync Completed! " + change_count + " action(s) performed.");
 			}
